@@ -36,6 +36,7 @@ namespace BRITEZA.RENRILIN.AddIns
         public PriceView()
         {
             InitializeComponent();
+            diagram.Exchange = stockCode.Exchange;
         }
 
         protected override void Dispose(bool disposing)
@@ -143,6 +144,7 @@ namespace BRITEZA.RENRILIN.AddIns
                 diagram.Data = null;
                 diagram.IsFirstLoad = true;
                 this.Request();
+                Draw();
 
             }
         }
@@ -159,6 +161,7 @@ namespace BRITEZA.RENRILIN.AddIns
                     diagram.Data = null;
                     diagram.IsFirstLoad = true;
                     this.Request();
+                    Draw();
                     if (StockChanged != null) {
                         StockChanged(this, new DataEventArgs<StockCode>(this.stockCode));
                     }
@@ -230,6 +233,13 @@ namespace BRITEZA.RENRILIN.AddIns
             // The diagram gets only the rows area, which excludes the strip when it is visible.
             diagram.Init(r, style, StockDA.Get(stockCode));
             diagram.Draw(g);
+            // The diagram sets Count and MaxRowNum only while it draws, so the bar follows them
+            // here; when that shows or hides the bar or moves the window, the view draws again.
+            bool barVisible = vScrollBarPrice.Visible;
+            int startIndex = diagram.StartIndex;
+            OnDataChanged();
+            if (barVisible != vScrollBarPrice.Visible || startIndex != diagram.StartIndex)
+                Draw();
             if (tradeSummaryView.Visible) {
                 r = new RectangleF(bounds.Left,
                     bounds.Bottom - 200, bounds.Width, 200);
@@ -502,12 +512,14 @@ namespace BRITEZA.RENRILIN.AddIns
         private void panel1_MouseClick(object sender, MouseEventArgs e) {
 
             if (e.Button == MouseButtons.Left) {
-                // Rows start below 5 pixels plus one header row. Integer division gives the
-                // clicked row within the window, e.g. RowHeight 20, Y 70: (70 - 20 - 5) / 20 = 2.
+                // Rows start below 5 pixels plus the header row, and for stocks the title row above
+                // it. Integer division gives the clicked row within the window, e.g. a stock with
+                // RowHeight 20, Y 90: (90 - 45) / 20 = 2.
+                int top = 5 + style.RowHeight * (stockCode.Exchange == ExchangeType.GZQH ? 1 : 2);
                 int i = diagram.EndIndex - diagram.StartIndex + 1;//当前行数
-                RectangleF rect = new RectangleF(0, 5 + style.RowHeight, this.Bounds.Width, i * style.RowHeight);
+                RectangleF rect = new RectangleF(0, top, this.Bounds.Width, i * style.RowHeight);
                 if (rect.Contains(new PointF(e.X, e.Y))) {
-                    int k = (e.Y - style.RowHeight - 5) / style.RowHeight;
+                    int k = (e.Y - top) / style.RowHeight;
                     diagram.CurrentIndex = diagram.StartIndex + k;
                     Draw();
                 }
