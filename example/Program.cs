@@ -27,6 +27,10 @@ namespace Example
             quote.Responsed += priceView.OnResponsed;
             quote.MinuteDataResponsed += priceView.OnMinuteDataResponsed;
             quote.QuoteDataUpdate += priceView.OnQuoteDataUpdate;
+            TradeDetailView tradeDetailView = new TradeDetailView { StockQuote = quote, Style = style, Dock = DockStyle.Fill };
+            quote.Responsed += tradeDetailView.OnResponsed;
+            quote.MinuteDataResponsed += tradeDetailView.OnMinuteDataResponsed;
+            priceView.StockChanged += tradeDetailView.SetStock;
 
             TextBox codeBox = new TextBox { Dock = DockStyle.Top };
             codeBox.KeyDown += (sender, e) =>
@@ -37,6 +41,7 @@ namespace Example
                     && Enum.TryParse(parts[0], true, out exchange))
                     priceView.StockCode = new StockCode(exchange, parts[1]);
             };
+            form.Controls.Add(tradeDetailView);
             form.Controls.Add(priceView);
             form.Controls.Add(codeBox);
             return form;
