@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -157,6 +158,81 @@ public class PriceViewTests
             s.Price.OnResponsed(this, Reply(90016, false, new byte[0]));
             Assert.Empty((PriceDetailItem[])diagram.Data);
         }
+    }
+
+    /// <summary>
+    /// A window past the end is pulled back to a full page, a list that fits starts at 0, and a
+    /// first load resets the window and the selection.
+    /// </summary>
+    [Fact]
+    public void PriceDiagramWindowStaysInsideTheRows()
+    {
+        // 405 pixels high: (405 - 5 - 40) / 20 = 18 rows.
+        PriceDetailDiagram diagram = new PriceDetailDiagram { Data = Prices(30) };
+        Draw(diagram, 405, InstrumentType.Stock);
+        Assert.Equal(18, diagram.MaxRowNum);
+        diagram.StartIndex = 20;
+        diagram.CurrentIndex = 25;
+        Draw(diagram, 405, InstrumentType.Stock);
+        Assert.Equal(12, diagram.StartIndex);
+        Assert.Equal(29, diagram.EndIndex);
+        diagram.IsFirstLoad = true;
+        Draw(diagram, 405, InstrumentType.Stock);
+        Assert.Equal(0, diagram.CurrentIndex);
+        Assert.Equal(17, diagram.EndIndex);
+        diagram.Data = Prices(5);
+        diagram.StartIndex = 3;
+        Draw(diagram, 405, InstrumentType.Stock);
+        Assert.Equal(0, diagram.StartIndex);
+        Assert.Equal(4, diagram.EndIndex);
+    }
+
+    [Fact]
+    public void PriceDiagramGivesThreeDecimalsToFundsAndSzStocks()
+    {
+        Assert.Equal("1.00", Draw(new PriceDetailDiagram { Exchange = ExchangeType.SH, Data = Prices(1) }, 405, InstrumentType.Stock)[6]);
+        Assert.Equal("1.000", Draw(new PriceDetailDiagram { Exchange = ExchangeType.SZ, Data = Prices(1) }, 405, InstrumentType.Stock)[6]);
+        Assert.Equal("1.000", Draw(new PriceDetailDiagram { Exchange = ExchangeType.SH, Data = Prices(1) }, 405, InstrumentType.Fund)[6]);
+    }
+
+    /// <summary>
+    /// Bars are scaled against the largest type and the percentages are of the total; a zero total
+    /// draws neither.
+    /// </summary>
+    [Fact]
+    public void TradeSummaryScalesBarsToTheLargestTypeAndGivesShares()
+    {
+        RecordingStyle style = new RecordingStyle();
+        TradeSummaryView view = new TradeSummaryView { Summary = new TradeSummary { BullOpenVol = 50, BearOpenVol = 25, DoubleCloseVol = 25, TotalTradeVol = 100 } };
+        using (Bitmap bitmap = new Bitmap(400, 200))
+        using (Graphics g = Graphics.FromImage(bitmap))
+        {
+            view.Draw(g, new RectangleF(0, 0, 400, 200), style);
+            Assert.Equal(new[] { "多开", "50.00", "50.00%", "空开", "25.00", "25.00%", "多换", "0.00", "0.00%" }, style.Texts(null).Take(9));
+            Assert.Equal(new[] { 80f, 40f, 0f, 0f, 0f, 0f, 0f, 40f }, style.All.Where(d => d.Text == null).Select(d => d.Rect.Width));
+            style.All.Clear();
+            view.Summary = new TradeSummary();
+            view.Draw(g, new RectangleF(0, 0, 400, 200), style);
+            Assert.Equal(16, style.All.Count);
+            Assert.DoesNotContain(style.All, d => d.Text == null || d.Text.EndsWith("%"));
+        }
+    }
+
+    private static PriceDetailItem[] Prices(int count)
+    {
+        return Enumerable.Range(1, count).Select(p => new PriceDetailItem { Price = p, Volumn = 1, OuterVolume = 1 }).ToArray();
+    }
+
+    private static System.Collections.Generic.List<string> Draw(PriceDetailDiagram diagram, int height, InstrumentType type)
+    {
+        RecordingStyle style = new RecordingStyle();
+        using (Bitmap bitmap = new Bitmap(460, height))
+        using (Graphics g = Graphics.FromImage(bitmap))
+        {
+            diagram.Init(new RectangleF(0, 0, 460, height), style, TradeDetailTests.Stock(type, false));
+            diagram.Draw(g);
+        }
+        return style.Texts(null);
     }
 
     private static ResponseEventArgs<ResponseData> Reply(int command, bool usable, byte[] body)
