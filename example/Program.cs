@@ -37,7 +37,7 @@ namespace Example
             {
                 string[] parts = codeBox.Text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 ExchangeType exchange;
-                if (e.KeyCode == Keys.Enter && parts.Length == 2 && !char.IsDigit(parts[0][0])
+                if (e.KeyCode == Keys.Enter && parts.Length == 2 && char.IsLetter(parts[0][0])
                     && Enum.TryParse(parts[0], true, out exchange))
                     priceView.StockCode = new StockCode(exchange, parts[1]);
             };
