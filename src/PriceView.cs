@@ -82,8 +82,8 @@ namespace BRITEZA.RENRILIN.AddIns
         #region event handlers
         /// <summary>
         /// Runs after diagram.Data changes. The bar appears only when rows exceed MaxRowNum, and
-        /// its Maximum is the hidden row count, e.g. 40 rows with 25 visible gives 15. Visibility
-        /// and Maximum go through Invoke so they run on the bar's UI thread.
+        /// its Maximum is the hidden row count, e.g. 40 rows with 25 visible gives 15. Visibility,
+        /// Maximum and Value go through Invoke so they run on the bar's UI thread.
         /// </summary>
         private void OnDataChanged() {
             int delt = diagram.Count - diagram.MaxRowNum;
@@ -97,14 +97,16 @@ namespace BRITEZA.RENRILIN.AddIns
                     this.vScrollBarPrice.Visible = false;
                 }));
             }
-            if (diagram.StartIndex == 0) {
-                this.vScrollBarPrice.Value = 0;
+            this.vScrollBarPrice.Invoke(new MethodInvoker(() => {
+                if (diagram.StartIndex == 0) {
+                    this.vScrollBarPrice.Value = 0;
 
-            } else {
-                // Aligns the bar to the window's bottom edge by subtracting the rows below
-                // EndIndex from Maximum, e.g. Maximum 15, Count 40, EndIndex 37 gives 15 - 2 = 13.
-                this.vScrollBarPrice.Value = this.vScrollBarPrice.Maximum - (diagram.Count - diagram.EndIndex - 1);
-            }
+                } else {
+                    // Aligns the bar to the window's bottom edge by subtracting the rows below
+                    // EndIndex from Maximum, e.g. Maximum 15, Count 40, EndIndex 37 gives 15 - 2 = 13.
+                    this.vScrollBarPrice.Value = this.vScrollBarPrice.Maximum - (diagram.Count - diagram.EndIndex - 1);
+                }
+            }));
 
             // If the count changed while the old last row was the bottom visible row, StartIndex
             // shifts by the change so the bottom stays in view, and the window's last row becomes
@@ -482,7 +484,7 @@ namespace BRITEZA.RENRILIN.AddIns
 
                     // Selects the page's last row, or the last row overall near the end. E.g.
                     // Start 15, MaxRowNum 25, Count 40 gives 39. Start 0, Count 100 gives 24.
-                    diagram.CurrentIndex = (diagram.StartIndex + diagram.MaxRowNum >= diagram.Count - 1) ? diagram.Count - 1 : diagram.StartIndex + diagram.MaxRowNum - 1;
+                    diagram.CurrentIndex = (diagram.StartIndex + diagram.MaxRowNum >= diagram.Count) ? diagram.Count - 1 : diagram.StartIndex + diagram.MaxRowNum - 1;
 
                     Draw();
                     break;
@@ -496,14 +498,15 @@ namespace BRITEZA.RENRILIN.AddIns
             }
         }
         private void panel1_MouseWheel(object sender, MouseEventArgs e) {
-            // A negative delta scrolls down one row. The bar's Value then drives StartIndex so
+            // A negative delta scrolls down one row while rows lie below the window, a positive
+            // one up while the window is not at the top. The bar's Value then drives StartIndex so
             // both stay in step.
-            if (e.Delta < 0) {
+            if (e.Delta < 0 && this.vScrollBarPrice.Value < diagram.Count - diagram.MaxRowNum) {
                 this.vScrollBarPrice.Value += 1;
                 diagram.StartIndex = this.vScrollBarPrice.Value;
                 Draw();
             }
-            if (e.Delta > 0) {
+            if (e.Delta > 0 && this.vScrollBarPrice.Value > 0) {
                 this.vScrollBarPrice.Value -= 1;
                 diagram.StartIndex = this.vScrollBarPrice.Value;
                 Draw();

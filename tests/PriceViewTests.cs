@@ -92,6 +92,12 @@ public class PriceViewTests
             Assert.Equal(5, diagram.StartIndex);
             s.Redrawn(s.Price, () => true);
             Assert.Equal(5, bar.Value);
+
+            // All rows fit: the wheel leaves the window at the first row.
+            s.Price.StockCode = new StockCode(ExchangeType.SZ, "000001");
+            s.PumpUntil(() => s.Style.Texts(s.Price).Contains("000001-平安银行"));
+            Start.Call(s.Price, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 10, 10, -120));
+            Assert.Equal(0, diagram.StartIndex);
         }
     }
 
