@@ -63,8 +63,8 @@ namespace BRITEZA.RENRILIN.AddIns
             this.vScrollBarPrice.TabIndex = 3;
             this.vScrollBarPrice.Scroll += new System.Windows.Forms.ScrollEventHandler(this.vScrollBarPrice_Scroll);
             this.vScrollBarPrice.LargeChange = 1;
-            this.MouseWheel += new System.Windows.Forms.MouseEventHandler(this.panel1_MouseWheel);
-            this.MouseClick += new System.Windows.Forms.MouseEventHandler(this.panel1_MouseClick);
+            this.MouseWheel += new System.Windows.Forms.MouseEventHandler(this.PriceView_MouseWheel);
+            this.MouseClick += new System.Windows.Forms.MouseEventHandler(this.PriceView_MouseClick);
             // 
             // PriceView
             // 
@@ -497,7 +497,7 @@ namespace BRITEZA.RENRILIN.AddIns
                     break;
             }
         }
-        private void panel1_MouseWheel(object sender, MouseEventArgs e) {
+        private void PriceView_MouseWheel(object sender, MouseEventArgs e) {
             // A negative delta scrolls down one row while rows lie below the window, a positive
             // one up while the window is not at the top. The bar's Value then drives StartIndex so
             // both stay in step.
@@ -512,7 +512,7 @@ namespace BRITEZA.RENRILIN.AddIns
                 Draw();
             }
         }
-        private void panel1_MouseClick(object sender, MouseEventArgs e) {
+        private void PriceView_MouseClick(object sender, MouseEventArgs e) {
 
             if (e.Button == MouseButtons.Left) {
                 // Rows start below 5 pixels plus the header row, and for stocks the title row above
