@@ -216,14 +216,14 @@ namespace BRITEZA.RENRILIN.AddIns
                 if (!tradeSummaryView.Visible)
                     tradeSummaryView.Visible = true;
                 if(vScrollBarPrice.Visible)
-                    vScrollBarPrice.Size = new Size(17, base.ClientSize.Height - 200);
+                    vScrollBarPrice.Size = new Size(17, ClientSize.Height - 200);
             }
             else if (stockCode.Exchange != ExchangeType.GZQH)
             {
                 if (tradeSummaryView.Visible)
                     tradeSummaryView.Visible = false;
                 if (vScrollBarPrice.Visible)
-                    vScrollBarPrice.Size = new Size(17, base.ClientSize.Height);
+                    vScrollBarPrice.Size = new Size(17, ClientSize.Height);
             }
             // Style arrives by injection; nothing is drawn until it is set.
             if (style == null)
@@ -337,7 +337,7 @@ namespace BRITEZA.RENRILIN.AddIns
                     OnDataChanged();
                     Draw();
                 } else {
-                    int PriceDetailItem_GZQH_Size = Marshal.SizeOf(typeof(PriceDetailItem_GZQH));
+                    int itemSize = Marshal.SizeOf(typeof(PriceDetailItem_GZQH));
                     ExchangeType exchange = (ExchangeType)data.Body[offset];
                     offset += 1;
                     string stockId = Encoding.Unicode.GetString(data.Body, offset, 12);
@@ -348,7 +348,7 @@ namespace BRITEZA.RENRILIN.AddIns
                         uint rawCount = BitConverter.ToUInt32(data.Body, offset);
                         offset += 4;
                         long available = data.Body.Length - offset;
-                        if (available < 0 || rawCount > available / PriceDetailItem_GZQH_Size) {
+                        if (available < 0 || rawCount > available / itemSize) {
                             return;
                         }
                         int count = Convert.ToInt32(rawCount);
@@ -366,9 +366,8 @@ namespace BRITEZA.RENRILIN.AddIns
                         }
                         // The summary follows directly after the items; with a count of 0 it
                         // starts right after the count field.
-                        offset += count * Marshal.SizeOf(typeof(PriceDetailItem_GZQH));
-                        TradeSummary summary = BinaryUtility.GetObject<TradeSummary>(data.Body, offset);
-                        tradeSummaryView.Summary = summary;
+                        offset += count * itemSize;
+                        tradeSummaryView.Summary = BinaryUtility.GetObject<TradeSummary>(data.Body, offset);
                         OnDataChanged();
                         Draw();
                     }
