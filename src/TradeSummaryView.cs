@@ -47,7 +47,7 @@ namespace BRITEZA.RENRILIN.AddIns
 
             float totalVol = summary.TotalTradeVol;
             #region 显示多开、空开、多换、空换、空平、多平、双开、双平
-            string[] fStr = { "多开", "空开", "多换", "空换", "空平", "多平", "双开", "双平" };
+            string[] typeNames = { "多开", "空开", "多换", "空换", "空平", "多平", "双开", "双平" };
             Color[] colors = { style.BullOpenColor, style.BearOpenColor, style.BullChangeColor, style.BearChangeColor, style.BearCloseColor, style.BullCloseColor, style.DoubleOpenColor, style.DoubleCloseColor };
             // Bull types use the up color and bear types use the down color; the two "double"
             // types use the first defined color.
@@ -61,7 +61,7 @@ namespace BRITEZA.RENRILIN.AddIns
             }
             for (int i = 0; i < 8; ++i)
             {
-                style.DrawString(fStr[i], colors[i], rect1, StringAlignment.Near, g);
+                style.DrawString(typeNames[i], colors[i], rect1, StringAlignment.Near, g);
                 style.DrawString(string.Format("{0:F2}", value[i]), Color.Yellow, rect2, StringAlignment.Far, g);
                 // When total volume is zero, bars and percentages are skipped, which avoids
                 // dividing by zero in both ratios.
