@@ -17,12 +17,12 @@ namespace BRITEZA.RENRILIN.AddIns
         private StockData sd = null;
         private Style style = null;
 
-        private List<BRITEZA.RENRILIN.Entity.TradeDetailItem> data = new List<BRITEZA.RENRILIN.Entity.TradeDetailItem>();
-        private List<BRITEZA.RENRILIN.Entity.TradeDetailItem_GZQH> data_GZQH = new List<BRITEZA.RENRILIN.Entity.TradeDetailItem_GZQH>();
-        private List<BRITEZA.RENRILIN.Entity.TradeDetailItem_GZQH> data_GZQHSearch = new List<BRITEZA.RENRILIN.Entity.TradeDetailItem_GZQH>();
+        private List<TradeDetailItem> data = new List<TradeDetailItem>();
+        private List<TradeDetailItem_GZQH> data_GZQH = new List<TradeDetailItem_GZQH>();
+        private List<TradeDetailItem_GZQH> data_GZQHSearch = new List<TradeDetailItem_GZQH>();
         bool isSearchMode;
         private int dec = 2;
-        private BRITEZA.RENRILIN.Entity.ExchangeType exchange = BRITEZA.RENRILIN.Entity.ExchangeType.SSE;
+        private ExchangeType exchange = ExchangeType.SSE;
         private bool isFirstLoad = true;
         /// <summary>
         /// Set from whichever list Draw renders, just before InitPara runs, so paging always
