@@ -236,7 +236,7 @@ namespace BRITEZA.RENRILIN.AddIns
                 }
             }
 
-            // Raised on every Draw, including the early-return-free paths with no rows, so
+            // Raised on every Draw that has a security, also when there are no rows, so
             // listeners can re-read Count, StartIndex and EndIndex.
             if (null != OnDataChanged)
             {
@@ -277,8 +277,8 @@ namespace BRITEZA.RENRILIN.AddIns
             //在每一行的时间前面显示已出现的笔数
             int lastTime = data[0].TradeTime;
             int TimesNum = 1;
-            // Stops before StartIndex, so row StartIndex-1 is not counted; when the page starts at
-            // index 1 or later, the first page row compares against the time reached so far.
+            // Counts rows 0 to StartIndex-1, so the first page row continues the run of equal
+            // times that ends just above the page.
             for (int j = 1; j < startIndex; j++)
             {
                 if (data[j].TradeTime == lastTime)
